@@ -5,6 +5,7 @@ using System.IO;
 using System.Windows.Input;
 using System.Xml.Serialization;
 using Soltemex.DroidBuilder.Common;
+using Soltemex.DroidBuilder.Extensibility;
 using Microsoft.Win32;
 using Ionic.Zip;
 using System.Windows;
@@ -180,6 +181,15 @@ namespace Soltemex.DroidBuilder
                     Patches.Add(Path.GetFileName(dir));
                 }
             }
+
+            // Load the plug-ins
+            if (Directory.Exists(Util.PluginDirectory))
+            {
+                foreach (var plugin in PluginManager.LoadPlugins())
+                {
+                    plugin.Initialize(this);
+                }
+            }
         }
 
         #endregion
@@ -215,6 +225,11 @@ namespace Soltemex.DroidBuilder
 
         private void OnOpenCommand(string payload)
         {
+            OpenFileDialog dialog = new OpenFileDialog();
+            if (dialog.ShowDialog() == true)
+            {
+                OnOpenItemCommand(new RomItem(false, dialog.FileName));
+            }
         }
 
         private void OnSignCommand(string payload)

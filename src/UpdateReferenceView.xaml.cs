@@ -12,6 +12,15 @@ using System.Threading;
 
 namespace Soltemex.DroidBuilder {
   /// <summary>
+  /// Interaction logic for UpdateReferenceView.xaml
+  /// </summary>
+  public partial class UpdateReferenceView : System.Windows.Controls.UserControl {
+    public UpdateReferenceView() {
+      InitializeComponent();
+    }
+  }
+
+  /// <summary>
   /// View model for finding or updating resource ID references across a folder, using an original
   /// and a target definition file.
   /// </summary>

@@ -12,11 +12,10 @@ namespace Soltemex.DroidBuilder.Extensibility
       List<IPlugin> plugins = new List<IPlugin>();
       Type interfaceType = typeof(IPlugin);
       string[] dlls = Directory.GetFiles(Util.PluginDirectory, "*.dll");
-      // The try encloses the whole loop, so the first failing DLL stops the rest from loading.
-      // Plugins created before the failure are still returned.
-      try
+      // Each DLL has its own try, so one that fails is logged and the others still load.
+      foreach (var dll in dlls)
       {
-        foreach (var dll in dlls)
+        try
         {
           Assembly assembly = Assembly.LoadFile(dll);
           foreach (Type type in assembly.GetTypes())
@@ -27,10 +26,10 @@ namespace Soltemex.DroidBuilder.Extensibility
             }
           }
         }
-      }
-      catch (Exception ex)
-      {
-        ExceptionLogger.Log(ex);
+        catch (Exception ex)
+        {
+          ExceptionLogger.Log(ex);
+        }
       }
       return plugins.ToArray();
     }

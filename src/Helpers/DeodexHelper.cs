@@ -70,7 +70,7 @@ namespace Soltemex.DroidBuilder.Helpers
                 string apkName = s.Replace(".odex", ".apk");
                 string newDexFile = Path.Combine(Util.ApplicationDirectory, "classes.dex");
 
-                if (apkName.StartsWith(frameworkPath))
+                if (!string.IsNullOrEmpty(frameworkPath) && apkName.StartsWith(frameworkPath))
                 {
                     // Odex files under the framework directory pair with jars rather than apks.
                     apkName = apkName.Replace(".apk", ".jar");

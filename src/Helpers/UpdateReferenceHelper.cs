@@ -11,7 +11,7 @@ namespace Soltemex.DroidBuilder.Helpers
     {
         /// <summary>
         /// For every hex literal in any .smali file under targetDirectory that is an id in the
-        /// original public.xml, finds the entry with the same name in the target file. Files are
+        /// original public.xml, finds the entry with the same type and name in the target file. Files are
         /// rewritten unless searchOnly is set. Returns one entry per distinct original value.
         /// </summary>
         public static IEnumerable<ResourceReference> UpdateReference(
@@ -58,9 +58,8 @@ namespace Soltemex.DroidBuilder.Helpers
                         Value = value
                     };
 
-                    // Matched by name only, not type. The first public element with that name
-                    // wins.
-                    var targetNode = targetPublicXml.SelectSingleNode(String.Format("resources/public[@name='{0}']", originalNode.Attributes["name"].Value));
+                    // Matched by type and name, because a name is unique only within its type.
+                    var targetNode = targetPublicXml.SelectSingleNode(String.Format("resources/public[@type='{0}' and @name='{1}']", refData.Type, refData.Name));
                     if (null != targetNode)
                     {
                         string newTextHex = targetNode.Attributes["id"].Value;
