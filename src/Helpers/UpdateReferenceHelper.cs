@@ -78,7 +78,7 @@ namespace Soltemex.DroidBuilder.Helpers
                                 updated = true;
                             }
 
-                            StatusReport.Update(String.Format("Updated type: {0}, name: {1}, id: 0x{2}",
+                            StatusReport.Update(String.Format("Updated type: {0}, name: {1}, id: {2}",
                                 targetNode.Attributes["type"].Value,
                                 targetNode.Attributes["name"].Value,
                                 targetNode.Attributes["id"].Value));
