@@ -11,8 +11,9 @@ namespace Soltemex.DroidBuilder.Helpers
     {
         /// <summary>
         /// For every hex literal in any .smali file under targetDirectory that is an id in the
-        /// original public.xml, finds the entry with the same type and name in the target file. Files are
-        /// rewritten unless searchOnly is set. Returns one entry per distinct original value.
+        /// original public.xml, finds the entry with the same type and name in the target file.
+        /// Files are rewritten unless searchOnly is set. Returns one entry per distinct original
+        /// value.
         /// </summary>
         public static IEnumerable<ResourceReference> UpdateReference(
             String targetDirectory, String originalDefinition,

@@ -79,8 +79,9 @@ namespace Soltemex.DroidBuilder.Tests
             string arguments = RunWithRecordingJava(string.Empty, () => Connector.Baksmali(framework, "app.odex"));
 
             Assert.Contains(string.Format("-c core.jar:services.jar -d {0} -x app.odex", framework), arguments);
-            Assert.Contains("-x app.odex", RunWithRecordingJava(string.Empty, () => Connector.Baksmali("app.odex")));
-            Assert.DoesNotContain("-c", RunWithRecordingJava(string.Empty, () => Connector.Baksmali("app.odex")));
+            string plain = RunWithRecordingJava(string.Empty, () => Connector.Baksmali("app.odex"));
+            Assert.Contains("-x app.odex", plain);
+            Assert.DoesNotContain("-c", plain);
         }
     }
 }
