@@ -1,8 +1,9 @@
 #!/usr/bin/env bash
 # Lays tools/ beside DroidBuilder.exe in the folder given, with this machine's stand-ins for the
 # tools the program runs (see README): front ends over Debian's smali, baksmali and apktool built
-# from stubs/tools, Debian's signapk, a key made with openssl, blank placeholders for
-# framework.honeycomb.jar and dexopt.img, and the device side of dexopt.
+# from stubs/tools, Debian's signapk, a key made with openssl, a framework.honeycomb.jar holding
+# the classes.dex of one small class, a blank placeholder for dexopt.img, and the device side of
+# dexopt.
 set -eu
 here=$(cd "$(dirname "$0")" && pwd)
 tools="$1/tools"
@@ -27,6 +28,9 @@ if [ ! -f "$tools/sign.pk8" ]; then
     -keyout "$classes/key.pem" -out "$tools/sign.x509.pem" 2>/dev/null
   openssl pkcs8 -topk8 -nocrypt -outform DER -in "$classes/key.pem" -out "$tools/sign.pk8"
 fi
-: > "$tools/framework.honeycomb.jar"
+# Baksmali loads framework.honeycomb.jar as a class path entry, so it must hold a dex.
+printf '.class public Landroid/Honeycomb;\n.super Ljava/lang/Object;\n' > "$classes/Honeycomb.smali"
+java -jar "$tools/smali.jar" "$classes/Honeycomb.smali" -o "$classes/classes.dex"
+jar cf "$tools/framework.honeycomb.jar" -C "$classes" classes.dex
 : > "$tools/dexopt.img"
 cp "$here/dexopt-wrapper" "$tools/dexopt-wrapper"

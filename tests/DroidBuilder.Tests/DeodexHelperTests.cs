@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Ionic.Zip;
 using Soltemex.DroidBuilder.Common;
 using Soltemex.DroidBuilder.Helpers;
 using Xunit;
@@ -40,6 +41,34 @@ namespace Soltemex.DroidBuilder.Tests
 
             Assert.False(File.Exists(odex));
             Assert.True(PackageHelper.Contains(apk, "classes.dex"));
+        }
+
+        [Fact]
+        public void DeodexWithAFrameworkFolderGivesTheJarsTheirClassesBack()
+        {
+            string rom = TestData.NewFolder();
+            string framework = Path.Combine(rom, "system", "framework");
+            Directory.CreateDirectory(framework);
+            string[] packages = { Path.Combine(framework, "framework.jar"), Path.Combine(framework, "core.jar"), TestData.MakeApk(Path.Combine(rom, "system", "app", "X.apk")) };
+            foreach (string package in packages)
+            {
+                if (!File.Exists(package))
+                {
+                    using (ZipFile jar = new ZipFile())
+                    {
+                        jar.AddEntry("META-INF/MANIFEST.MF", "Manifest-Version: 1.0\n");
+                        jar.Save(package);
+                    }
+                }
+                TestData.AddClassesDex(package);
+            }
+
+            DeodexHelper.DoDexopt(rom, "/data/local/tmp", false);
+            DeodexHelper.DoDeodex(rom);
+
+            Assert.Empty(Directory.GetFiles(rom, "*.odex", SearchOption.AllDirectories));
+            Assert.All(packages, package => Assert.True(PackageHelper.Contains(package, "classes.dex")));
+            Assert.False(File.Exists(Path.Combine(framework, "framework.honeycomb.jar")));
         }
 
         [Fact]
