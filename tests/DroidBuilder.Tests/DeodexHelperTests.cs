@@ -49,17 +49,18 @@ namespace Soltemex.DroidBuilder.Tests
             string rom = TestData.NewFolder();
             string framework = Path.Combine(rom, "system", "framework");
             Directory.CreateDirectory(framework);
-            string[] packages = { Path.Combine(framework, "framework.jar"), Path.Combine(framework, "core.jar"), TestData.MakeApk(Path.Combine(rom, "system", "app", "X.apk")) };
+            string[] packages = { Path.Combine(framework, "framework.jar"), Path.Combine(framework, "core.jar"), Path.Combine(rom, "system", "app", "X.apk") };
+            foreach (string jar in new[] { packages[0], packages[1] })
+            {
+                using (ZipFile zip = new ZipFile())
+                {
+                    zip.AddEntry("META-INF/MANIFEST.MF", "Manifest-Version: 1.0\n");
+                    zip.Save(jar);
+                }
+            }
+            TestData.MakeApk(packages[2]);
             foreach (string package in packages)
             {
-                if (!File.Exists(package))
-                {
-                    using (ZipFile jar = new ZipFile())
-                    {
-                        jar.AddEntry("META-INF/MANIFEST.MF", "Manifest-Version: 1.0\n");
-                        jar.Save(package);
-                    }
-                }
                 TestData.AddClassesDex(package);
             }
 
