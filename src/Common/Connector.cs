@@ -61,9 +61,10 @@ namespace Soltemex.DroidBuilder.Common {
 
       // Smali assembles the out folder, so files left from an earlier run would end up in the new
       // classes.dex unless the folder is removed.
-      if (deleteOutIfExists && Directory.Exists(".\\out"))
+      string outDirectory = Path.Combine(Util.ApplicationDirectory, "out");
+      if (deleteOutIfExists && Directory.Exists(outDirectory))
       {
-        Directory.Delete(".\\out", true);
+        Directory.Delete(outDirectory, true);
       }
       
       string error = ExecuteCommand("java", arguments);
@@ -105,7 +106,9 @@ namespace Soltemex.DroidBuilder.Common {
 
     public static string ExecuteCommand(string command, string arguments) {
       Process process;
-      return ExecuteCommand( command, arguments, false, out process );
+      string error = ExecuteCommand( command, arguments, false, out process );
+      process.Dispose();
+      return error;
     }
 
     /// <summary>

@@ -154,10 +154,7 @@ namespace Soltemex.DroidBuilder.Common
             while (current != null && (typeof(TARGETTYPE) != current.GetType() || current == source))
             {
                 DependencyObject last = current;
-                if (current is Visual)
-                {
-                    current = VisualTreeHelper.GetParent(last);
-                }
+                current = current is Visual ? VisualTreeHelper.GetParent(last) : null;
 
                 // Non-visual elements, and visuals at the top of the visual tree, continue through
                 // their logical parent.

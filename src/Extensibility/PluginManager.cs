@@ -20,7 +20,7 @@ namespace Soltemex.DroidBuilder.Extensibility
           Assembly assembly = Assembly.LoadFile(dll);
           foreach (Type type in assembly.GetTypes())
           {
-            if (interfaceType.IsAssignableFrom(type))
+            if (interfaceType.IsAssignableFrom(type) && !type.IsAbstract)
             {
               plugins.Add(Activator.CreateInstance(type) as IPlugin);
             }

@@ -328,10 +328,11 @@ namespace Soltemex.DroidBuilder.Extensions
                     GridViewColumnHeader header = child as GridViewColumnHeader;
                     header.SizeChanged -= new SizeChangedEventHandler(GridColumnHeaderSizeChanged);
                 }
-                else if (null == _scrollViewer && child is ScrollViewer)
+                else if (null != _scrollViewer && child == _scrollViewer)
                 {
-                    _scrollViewer = child as ScrollViewer;
+                    // Forgotten, so that the next load finds it and attaches the handler again.
                     _scrollViewer.ScrollChanged -= new ScrollChangedEventHandler(ScrollViewerScrollChanged);
+                    _scrollViewer = null;
                 }
 
                 UnregisterEvents(child);

@@ -33,6 +33,11 @@ namespace Soltemex.DroidBuilder.Extensions {
       if( null == editor || null == value )
         return;
       editor.Text = value;
+      // Text that arrives after the format is folded at once, not only after typing.
+      AbstractFoldingStrategy strategy = GetFoldingStrategy( editor.TextArea );
+      FoldingManager manager = GetFoldingManager( editor.TextArea );
+      if( null != strategy && null != manager )
+        strategy.UpdateFoldings( manager, editor.Document );
     }
 
     public static string GetTextFormat( DependencyObject obj ) {

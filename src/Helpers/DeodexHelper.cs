@@ -34,9 +34,9 @@ namespace Soltemex.DroidBuilder.Helpers
             if (!string.IsNullOrEmpty(frameworkPath))
             {
                 honeycombFile = Path.Combine(frameworkPath, "framework.honeycomb.jar");
-                // Copy does not overwrite, so this jar must not already exist in the framework
-                // directory. It is removed again after all files are done.
-                File.Copy(Path.Combine(Util.ToolsDirectory, "framework.honeycomb.jar"), honeycombFile);
+                // Copy overwrites a jar left by an earlier run that failed. It is removed again
+                // after all files are done.
+                File.Copy(Path.Combine(Util.ToolsDirectory, "framework.honeycomb.jar"), honeycombFile, true);
             }
 
             // sort the list for smoother joys
@@ -47,11 +47,12 @@ namespace Soltemex.DroidBuilder.Helpers
                 StatusReport.Update(string.Format(Lang.Deodex_Processing, s.Replace(currentDirectory, string.Empty)));
 
                 // remove the output directory
-                if (Directory.Exists(@".\out"))
+                string outDirectory = Path.Combine(Util.ApplicationDirectory, "out");
+                if (Directory.Exists(outDirectory))
                 {
                     // Cleared before each file so the previous file's output is not carried into
                     // this one.
-                    Directory.Delete(@".\out", true);
+                    Directory.Delete(outDirectory, true);
                 }
 
                 try
@@ -130,76 +131,88 @@ namespace Soltemex.DroidBuilder.Helpers
                 // asked for. Its process is kept so it can be closed at the end.
                 Connector.ExecuteCommand("emulator", string.Format(" -data \"{0}\\dexopt.img\" -noaudio -no-boot-anim -noskin -no-window", Util.ToolsDirectory), true, out emuProcess);
             }
-            // listen the status
-            while (string.Empty != result)
+            try
             {
-                // Remount gives empty output once the target accepts it. This keeps polling every
-                // half second, with no limit, until then.
-                result = AdbCommand("remount", useEmu);
-
-                Thread.Sleep(500);
-            }
-            StatusReport.Update(Lang.Dexopt_EmulatorConnected);
-
-            // push dexopt-wrapper
-            string localWrapper = Path.Combine(Util.ToolsDirectory, "dexopt-wrapper");
-            string remoteWrapper = Path.Combine(remoteTemp, "dexopt-wrapper");
-            AdbCommand(string.Format("push \"{0}\" \"{1}\"", localWrapper, remoteWrapper), useEmu);
-            // The wrapper has to be executable on the target before it can run.
-            AdbCommand(string.Format("shell chmod 755 \"{0}\"", remoteWrapper), useEmu);
-
-            // list the file
-            List<string> list = new List<string>();
-            list.AddRange(Directory.GetFiles(currentDirectory, "*.jar", SearchOption.AllDirectories));
-            list.AddRange(Directory.GetFiles(currentDirectory, "*.apk", SearchOption.AllDirectories));
-
-            // produce odex
-            foreach (string f in list)
-            {
-                // we only want those with classes.dex inside
-                if (!PackageHelper.Contains(f, "classes.dex"))
+                // listen the status, for five minutes at most
+                DateTime giveUp = DateTime.Now.AddMinutes(5);
+                while (string.Empty != result)
                 {
-                    // Packages without classes.dex are skipped, as there is nothing in them to
-                    // optimize.
-                    continue;
+                    if (DateTime.Now > giveUp)
+                    {
+                        // The last answer of adb tells why the target was not reached.
+                        throw new Exception(result);
+                    }
+                    // Remount gives empty output once the target accepts it. This polls every
+                    // half second until then.
+                    result = AdbCommand("remount", useEmu);
+
+                    Thread.Sleep(500);
                 }
+                StatusReport.Update(Lang.Dexopt_EmulatorConnected);
 
-                // where we put odex after
-                string odexFile = f.Replace(".jar", ".odex").Replace(".apk", ".odex");
+                // push dexopt-wrapper
+                string localWrapper = Path.Combine(Util.ToolsDirectory, "dexopt-wrapper");
+                string remoteWrapper = string.Format("{0}/dexopt-wrapper", remoteTemp);
+                AdbCommand(string.Format("push \"{0}\" \"{1}\"", localWrapper, remoteWrapper), useEmu);
+                // The wrapper has to be executable on the target before it can run.
+                AdbCommand(string.Format("shell chmod 755 \"{0}\"", remoteWrapper), useEmu);
 
-                // filename
-                string localFileName = Path.GetFileName(f);
-                // Both .jar and .apk map to an .odex of the same name beside the package.
-                string remoteFileName = Path.GetFileName(odexFile);
-                
-                StatusReport.Update(Lang.Dexopt_ProcessItem, localFileName);
+                // list the file
+                List<string> list = new List<string>();
+                list.AddRange(Directory.GetFiles(currentDirectory, "*.jar", SearchOption.AllDirectories));
+                list.AddRange(Directory.GetFiles(currentDirectory, "*.apk", SearchOption.AllDirectories));
 
-                // push
-                AdbCommand(string.Format("push \"{0}\" \"{1}\"", f, remoteTemp), useEmu);
+                // produce odex
+                foreach (string f in list)
+                {
+                    // we only want those with classes.dex inside
+                    if (!PackageHelper.Contains(f, "classes.dex"))
+                    {
+                        // Packages without classes.dex are skipped, as there is nothing in them to
+                        // optimize.
+                        continue;
+                    }
 
-                // dexopt
-                AdbCommand(string.Format("shell \"{0}\" \"{1}/{2}\" \"{1}/{3}\"", remoteWrapper, remoteTemp, localFileName, remoteFileName), useEmu);
+                    // where we put odex after
+                    string odexFile = f.Replace(".jar", ".odex").Replace(".apk", ".odex");
 
-                // pull
-                AdbCommand(string.Format("pull \"{0}/{1}\" \"{2}\"", remoteTemp, remoteFileName, odexFile), useEmu);
+                    // filename
+                    string localFileName = Path.GetFileName(f);
+                    // Both .jar and .apk map to an .odex of the same name beside the package.
+                    string remoteFileName = Path.GetFileName(odexFile);
 
-                // clean remote
-                AdbCommand(string.Format("shell rm \"{0}/{1}\"", remoteTemp, localFileName), useEmu);
-                // Both remote files are removed so the temporary directory holds only the wrapper
-                // between items.
-                AdbCommand(string.Format("shell rm \"{0}/{1}\"", remoteTemp, remoteFileName), useEmu);
+                    StatusReport.Update(Lang.Dexopt_ProcessItem, localFileName);
 
-                // clean local, remove classes.dex from jar/apk
-                PackageHelper.Delete(f, "classes.dex");
+                    // push
+                    AdbCommand(string.Format("push \"{0}\" \"{1}\"", f, remoteTemp), useEmu);
+
+                    // dexopt
+                    AdbCommand(string.Format("shell \"{0}\" \"{1}/{2}\" \"{1}/{3}\"", remoteWrapper, remoteTemp, localFileName, remoteFileName), useEmu);
+
+                    // pull
+                    AdbCommand(string.Format("pull \"{0}/{1}\" \"{2}\"", remoteTemp, remoteFileName, odexFile), useEmu);
+
+                    // clean remote
+                    AdbCommand(string.Format("shell rm \"{0}/{1}\"", remoteTemp, localFileName), useEmu);
+                    // Both remote files are removed so the temporary directory holds only the
+                    // wrapper between items.
+                    AdbCommand(string.Format("shell rm \"{0}/{1}\"", remoteTemp, remoteFileName), useEmu);
+
+                    // clean local, remove classes.dex from jar/apk
+                    PackageHelper.Delete(f, "classes.dex");
+                }
             }
-
-            if (null != emuProcess)
+            finally
             {
-                StatusReport.Update(Lang.Dexopt_CloseEmulator);
-                // Only an emulator started here is killed; a device or an emulator that was
-                // already running is left alone.
-                emuProcess.Kill();
-                StatusReport.Update(Lang.Dexopt_CloseEmulatorCompleted);
+                if (null != emuProcess)
+                {
+                    StatusReport.Update(Lang.Dexopt_CloseEmulator);
+                    // Only an emulator started here is killed, also when a step fails; a device or
+                    // an emulator that was already running is left alone.
+                    emuProcess.Kill();
+                    emuProcess.Dispose();
+                    StatusReport.Update(Lang.Dexopt_CloseEmulatorCompleted);
+                }
             }
 
             StatusReport.Update(Lang.Dexopt_Completed);

@@ -42,6 +42,7 @@ namespace Soltemex.DroidBuilder.Helpers
                 // Five or more hex digits. Resource ids have the form 0x7f020001.
                 var matches = Regex.Matches(fileContent, "0x([0-9a-f]{5,})", RegexOptions.IgnoreCase);
                 bool updated = false;
+                Dictionary<string, string> replacements = new Dictionary<string, string>();
                 foreach (Match match in matches)
                 {
                     Int64 value = Int64.Parse(match.Groups[1].Value, System.Globalization.NumberStyles.HexNumber);
@@ -72,10 +73,11 @@ namespace Soltemex.DroidBuilder.Helpers
 
                             if (!searchOnly)
                             {
-                                // Replace swaps every occurrence of this literal in the file, not
-                                // only this match. The replacement keeps the id text exactly as
-                                // written in the target XML.
-                                fileContent = fileContent.Replace(match.Value, newTextHex);
+                                // Every occurrence of this literal in the file is swapped, not only
+                                // this match, once all matches are seen, so a new id that equals
+                                // another old id is not swapped again. The replacement keeps the
+                                // id text exactly as written in the target XML.
+                                replacements[match.Value] = newTextHex;
                                 updated = true;
                             }
 
@@ -95,6 +97,7 @@ namespace Soltemex.DroidBuilder.Helpers
 
                 if (updated)
                 {
+                    fileContent = Regex.Replace(fileContent, "0x([0-9a-f]{5,})", m => replacements.ContainsKey(m.Value) ? replacements[m.Value] : m.Value, RegexOptions.IgnoreCase);
                     // Written only when something changed, which never happens with searchOnly.
                     File.WriteAllText(file, fileContent);
                 }

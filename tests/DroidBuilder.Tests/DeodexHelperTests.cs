@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using Ionic.Zip;
 using Soltemex.DroidBuilder.Common;
 using Soltemex.DroidBuilder.Helpers;
@@ -13,6 +14,7 @@ namespace Soltemex.DroidBuilder.Tests
     public class DeodexHelperTests : IDisposable
     {
         private readonly string _device = TestData.NewFolder();
+        private readonly string _currentDirectory = Environment.CurrentDirectory;
 
         public DeodexHelperTests()
         {
@@ -22,6 +24,7 @@ namespace Soltemex.DroidBuilder.Tests
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("ADB_DEVICE_DIR", null);
+            Environment.CurrentDirectory = _currentDirectory;
         }
 
         [Fact]
@@ -37,10 +40,18 @@ namespace Soltemex.DroidBuilder.Tests
             Assert.True(File.Exists(odex));
             Assert.False(PackageHelper.Contains(apk, "classes.dex"));
 
+            // A class left in the out folder by an earlier run, with the current directory elsewhere.
+            TestData.WriteFile(Path.Combine(Util.ApplicationDirectory, "out", "Left.smali"), ".class public LLeft;\n.super Ljava/lang/Object;\n");
+            Environment.CurrentDirectory = rom;
             DeodexHelper.DoDeodex(rom);
 
             Assert.False(File.Exists(odex));
-            Assert.True(PackageHelper.Contains(apk, "classes.dex"));
+            using (ZipFile zip = ZipFile.Read(apk))
+            using (MemoryStream dex = new MemoryStream())
+            {
+                zip["classes.dex"].Extract(dex);
+                Assert.DoesNotContain("LLeft;", Encoding.ASCII.GetString(dex.ToArray()));
+            }
         }
 
         [Fact]
@@ -65,6 +76,8 @@ namespace Soltemex.DroidBuilder.Tests
             }
 
             DeodexHelper.DoDexopt(rom, "/data/local/tmp", false);
+            // Left by an earlier run that failed.
+            File.WriteAllText(Path.Combine(framework, "framework.honeycomb.jar"), string.Empty);
             DeodexHelper.DoDeodex(rom);
 
             Assert.Empty(Directory.GetFiles(rom, "*.odex", SearchOption.AllDirectories));
@@ -81,6 +94,19 @@ namespace Soltemex.DroidBuilder.Tests
             DeodexHelper.DoDexopt(rom, "/data/local/tmp", true);
 
             Assert.True(File.Exists(Path.Combine(_device, "emulator.pid")));
+            Assert.NotEqual(string.Empty, Connector.ExecuteCommand("adb", " -e remount"));
+        }
+
+        [Fact]
+        public void DexoptGivesUpWhenTheEmulatorNeverComesUpAndStopsIt()
+        {
+            string rom = TestData.NewFolder();
+            File.WriteAllText(Path.Combine(_device, "offline"), string.Empty);
+
+            Exception ex = Assert.Throws<Exception>(() => DeodexHelper.DoDexopt(rom, "/data/local/tmp", true));
+
+            Assert.Equal("error: device offline\n", ex.Message);
+            File.Delete(Path.Combine(_device, "offline"));
             Assert.NotEqual(string.Empty, Connector.ExecuteCommand("adb", " -e remount"));
         }
     }

@@ -5,6 +5,14 @@ using Xunit;
 
 namespace Soltemex.DroidBuilder.Tests
 {
+    /// <summary>
+    /// Declared before TestPlugin, so LoadPlugins meets it first in the assembly.
+    /// </summary>
+    public abstract class AbstractTestPlugin : IPlugin
+    {
+        public abstract void Initialize(DroidBuilderViewModel viewModel);
+    }
+
     public class TestPlugin : IPlugin
     {
         public void Initialize(DroidBuilderViewModel viewModel)
@@ -15,7 +23,7 @@ namespace Soltemex.DroidBuilder.Tests
     public class PluginManagerTests
     {
         [Fact]
-        public void APluginLoadsAfterABrokenDll()
+        public void APluginLoadsAfterABrokenDllAndAnAbstractPluginType()
         {
             Directory.CreateDirectory(Util.PluginDirectory);
             try

@@ -15,17 +15,20 @@ namespace Soltemex.DroidBuilder.Tests
         public UpdateReferenceHelperTests()
         {
             _smali = Path.Combine(_folder, "smali", "com", "example", "Main.smali");
-            TestData.WriteFile(_smali, "const v0, 0x7f020000\nconst v1, 0x7f050000\nconst v2, 0x12345678\n");
+            TestData.WriteFile(_smali, "const v0, 0x7f020000\nconst v1, 0x7f050000\nconst v2, 0x12345678\nconst v3, 0x7f020003\n");
             _original = Path.Combine(_folder, "original.xml");
             File.WriteAllText(_original, "<resources>" +
                 "<public type=\"drawable\" name=\"icon\" id=\"0x7f020000\" />" +
-                "<public type=\"id\" name=\"title\" id=\"0x7f050000\" /></resources>");
+                "<public type=\"id\" name=\"title\" id=\"0x7f050000\" />" +
+                "<public type=\"drawable\" name=\"logo\" id=\"0x7f020003\" /></resources>");
+            // The new id of icon is the old id of logo, which moves on in turn.
             // The id entry of the same name comes first, so a match by name alone would take it.
             _target = Path.Combine(_folder, "target.xml");
             File.WriteAllText(_target, "<resources>" +
                 "<public type=\"id\" name=\"icon\" id=\"0x7f060001\" />" +
                 "<public type=\"drawable\" name=\"icon\" id=\"0x7f020003\" />" +
-                "<public type=\"id\" name=\"title\" id=\"0x7f050000\" /></resources>");
+                "<public type=\"id\" name=\"title\" id=\"0x7f050000\" />" +
+                "<public type=\"drawable\" name=\"logo\" id=\"0x7f020004\" /></resources>");
         }
 
         [Fact]
@@ -33,7 +36,7 @@ namespace Soltemex.DroidBuilder.Tests
         {
             var references = UpdateReferenceHelper.UpdateReference(_folder, _original, _target, true).ToList();
 
-            Assert.Equal(2, references.Count);
+            Assert.Equal(3, references.Count);
             var icon = references.Single(r => r.Name == "icon");
             Assert.Equal("drawable", icon.Type);
             Assert.Equal(0x7f020003L, icon.UpdatedValue);
@@ -46,7 +49,7 @@ namespace Soltemex.DroidBuilder.Tests
         {
             UpdateReferenceHelper.UpdateReference(_folder, _original, _target, false);
 
-            Assert.Equal("const v0, 0x7f020003\nconst v1, 0x7f050000\nconst v2, 0x12345678\n", File.ReadAllText(_smali));
+            Assert.Equal("const v0, 0x7f020003\nconst v1, 0x7f050000\nconst v2, 0x12345678\nconst v3, 0x7f020004\n", File.ReadAllText(_smali));
         }
     }
 }
