@@ -34,10 +34,7 @@ namespace Soltemex.DroidBuilder.Extensions {
         return;
       editor.Text = value;
       // Text that arrives after the format is folded at once, not only after typing.
-      AbstractFoldingStrategy strategy = GetFoldingStrategy( editor.TextArea );
-      FoldingManager manager = GetFoldingManager( editor.TextArea );
-      if( null != strategy && null != manager )
-        strategy.UpdateFoldings( manager, editor.Document );
+      OnTextAreaTextEntered( editor.TextArea, null );
     }
 
     public static string GetTextFormat( DependencyObject obj ) {

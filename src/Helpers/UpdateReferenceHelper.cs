@@ -73,10 +73,10 @@ namespace Soltemex.DroidBuilder.Helpers
 
                             if (!searchOnly)
                             {
-                                // Every occurrence of this literal in the file is swapped, not only
-                                // this match, once all matches are seen, so a new id that equals
-                                // another old id is not swapped again. The replacement keeps the
-                                // id text exactly as written in the target XML.
+                                // Every occurrence of this literal is swapped after all matches are
+                                // seen, so a new id that equals another old id is not swapped
+                                // again. The replacement keeps the id text exactly as written in
+                                // the target XML.
                                 replacements[match.Value] = newTextHex;
                                 updated = true;
                             }
