@@ -176,9 +176,9 @@ namespace Soltemex.DroidBuilder
             {
                 // Only .zip files directly in the patch directory are listed. Subfolders are not
                 // searched.
-                foreach (var dir in Directory.GetFiles(patchDirectory, "*.zip"))
+                foreach (var file in Directory.GetFiles(patchDirectory, "*.zip"))
                 {
-                    Patches.Add(Path.GetFileName(dir));
+                    Patches.Add(Path.GetFileName(file));
                 }
             }
 
@@ -274,30 +274,29 @@ namespace Soltemex.DroidBuilder
                 });
         }
 
-        private void OnApplyPatchCommand(string pathName)
+        private void OnApplyPatchCommand(string patchName)
         {
             // Check if it is a valid package
             RomDirectoryViewModel rom = CurrentModel as RomDirectoryViewModel;
-            string patchDirectory = Path.Combine(Util.PatchDirectory, pathName);
+            string patchFile = Path.Combine(Util.PatchDirectory, patchName);
 
             // Does nothing when the archive is missing or the current tab is not a ROM view. A
             // patch always goes to the current ROM tab.
-            if (!File.Exists(patchDirectory) || null == rom)
+            if (!File.Exists(patchFile) || null == rom)
             {
                 return;
             }
 
-            rom.ApplyPatch(patchDirectory);
+            rom.ApplyPatch(patchFile);
         }
 
         #endregion
 
         private void OnChangeDirectoryCommand(string payload)
         {
-            String romsDirectory = Util.RomsDirectory;
-            String fileName = Path.Combine(romsDirectory, payload);
+            String directoryName = Path.Combine(Util.RomsDirectory, payload);
             // Each call opens a new tab, even when the same folder is already open.
-            RomDirectoryViewModel romViewModel = new RomDirectoryViewModel(fileName) {
+            RomDirectoryViewModel romViewModel = new RomDirectoryViewModel(directoryName) {
                 Name = payload,
                 CloseCommand = new DelegateCommand<ViewModelBase>(OnCloseCommand),
                 OpenItemCommand = new DelegateCommand<RomItem>(OnOpenItemCommand)

@@ -8,11 +8,11 @@ namespace Soltemex.DroidBuilder.Controls
         /// Shared by all instances, so nested acquires keep the window locked until the last one is
         /// disposed.
         /// </summary>
-        private static int _lockedInstace = 0;
+        private static int _lockedInstances = 0;
 
         private WaitLock()
         {
-            _lockedInstace++;
+            _lockedInstances++;
             DroidBuilderViewModel viewModel = (Application.Current.MainWindow as MainWindow).ViewModel;
             viewModel.IsLocked = true;
         }
@@ -29,11 +29,11 @@ namespace Soltemex.DroidBuilder.Controls
         /// </summary>
         public void Dispose()
         {
-            _lockedInstace--;
-            if (_lockedInstace <= 0)
+            _lockedInstances--;
+            if (_lockedInstances <= 0)
             {
                 // Clamped so that extra disposals cannot leave the count negative.
-                _lockedInstace = 0;
+                _lockedInstances = 0;
                 DroidBuilderViewModel viewModel = (Application.Current.MainWindow as MainWindow).ViewModel;
                 viewModel.IsLocked = false;
             }

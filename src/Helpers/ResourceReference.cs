@@ -4,27 +4,27 @@ namespace Soltemex.DroidBuilder.Helpers
 {
     public class ResourceReference
     {
-        string __type;
-        string __name;
-        long __value;
-        long __updated_value;
+        string _type;
+        string _name;
+        long _value;
+        long _updatedValue;
 
         public string Type
         {
-            get { return __type; }
-            set { __type = value; }
+            get { return _type; }
+            set { _type = value; }
         }
 
         public string Name
         {
-            get { return __name; }
-            set { __name = value; }
+            get { return _name; }
+            set { _name = value; }
         }
 
         public long Value
         {
-            get { return __value; }
-            set { __value = value; }
+            get { return _value; }
+            set { _value = value; }
         }
 
         /// <summary>
@@ -32,8 +32,8 @@ namespace Soltemex.DroidBuilder.Helpers
         /// </summary>
         public long UpdatedValue
         {
-            get { return __updated_value; }
-            set { __updated_value = value; }
+            get { return _updatedValue; }
+            set { _updatedValue = value; }
         }
     }
 }
