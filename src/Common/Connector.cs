@@ -17,7 +17,7 @@ namespace Soltemex.DroidBuilder.Common {
     }
     public static void Baksmali(string fileName, bool deleteOutIfExists)
     {
-      Baksmali((string)null, fileName, deleteOutIfExists);
+      Baksmali(null, fileName, deleteOutIfExists);
     }
 
     public static void Baksmali(string frameworkDirectory, string fileName)
@@ -76,7 +76,7 @@ namespace Soltemex.DroidBuilder.Common {
 
     public static void Smali()
     {
-      string arguments = string.Format(" -Xss100M -Xmx512M -jar .\\tools\\smali.jar out -o classes.dex");
+      string arguments = " -Xss100M -Xmx512M -jar .\\tools\\smali.jar out -o classes.dex";
       string error = ExecuteCommand("java", arguments);
       if (!string.IsNullOrEmpty(error) && error.IndexOf("ERROR", StringComparison.OrdinalIgnoreCase) >= 0)
         throw new Exception(error);

@@ -354,10 +354,6 @@ namespace Soltemex.DroidBuilder.Extensions
             {
                 ResizeColumns();
             }
-            catch
-            {
-                throw;
-            }
             finally
             {
                 _resizing = false;
